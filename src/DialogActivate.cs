@@ -4,12 +4,12 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// Fades the shared dialog box for a sibling Dialog and enables that component only once the panel
+/// Fades the shared dialog box for a sibling DialogBackup and enables that component only once the panel
 /// is fully visible.
 /// </summary>
 public class DialogActivate : MonoBehaviour
 {
-    private Dialog dialog;
+    private DialogBackup dialog;
     private GameObject dialogBox;
     private Image dialogPanel;
     private NPCControl npcControl;
@@ -18,7 +18,7 @@ public class DialogActivate : MonoBehaviour
     
     private void Start()
     {
-        dialog = GetComponent<Dialog>();
+        dialog = GetComponent<DialogBackup>();
         if (dialog.dialogBox == null)
         {
             // Same positional child lookup as Dialog; depends on the GameController hierarchy

@@ -381,8 +381,8 @@ public class GameControl : MonoBehaviour {
 		playerControl.gravGlide = 40;
 		// Ramps Glide_Blend to 1 at 2 per second, about half a second.
 		while (glideBlend < 1) {
-			glideBlend = playerControl.gliderAnim.GetFloat ("Glide_Blend");
-			playerControl.gliderAnim.SetFloat ("Glide_Blend", Mathf.Min (glideBlend + 2 * Time.deltaTime, 1));
+			glideBlend = Mathf.Min (playerControl.gliderAnim.GetFloat ("Glide_Blend") + 2 * Time.deltaTime, 1);
+			playerControl.gliderAnim.SetFloat ("Glide_Blend", glideBlend);
 			yield return new WaitForEndOfFrame ();
 		}
 		playerControl.gravGlide = -70;
