@@ -126,6 +126,7 @@ public static class World
 
         playerControl = player.With<PlayerControl>();
         playerControl.cameraTarget = cameraTarget;
+        playerControl.camDistanceMin = 2;
         playerControl.playerModel = model;
         playerControl.telescopeOverlay = telescopeOverlay;
         playerControl.glideParticles = glideParticles;
