@@ -33,7 +33,7 @@ public static class Program
         World.Register();
         Host.Load(World.SceneName);
         Input.Hold(new string[0], new Dictionary<string, float>());
-        Run(0.1f);
+        Run(0.5f);
     }
 
     /// Runs one typed line and returns the status line.
@@ -97,7 +97,8 @@ public static class Program
         PlayerControl p = World.playerControl;
         GameControl game = World.gameControl;
         string Flag(bool on, string name) => on ? " " + name : "";
-        string anim = animStates.FirstOrDefault(p.gliderAnim.GetCurrentAnimatorStateInfo(0).IsName) ?? "-";
+        AnimatorStateInfo state = p.playerModel.transform.GetChild(0).GetComponent<Animator>().GetCurrentAnimatorStateInfo(0);
+        string anim = animStates.FirstOrDefault(state.IsName) ?? "-";
         var menus = new[] { game.startupMenu, game.continueMenu, game.newMenu, game.pauseMenu, game.rebindMenu, p.telescopeOverlay, p.staminaBar.transform.parent.gameObject }
             .Where(m => m.activeInHierarchy).Select(m => m.name);
         int menuCamera = Array.FindIndex(game.menuCameras, c => c.activeSelf);

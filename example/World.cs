@@ -51,7 +51,7 @@ public static class World
         var root = Make(name, parent, position);
         var rings = Make("Rings", Make("Frame", root.transform).transform);
         rings.With<ConstantRotate>().enabled = false;
-        for (int i = 0; i < 8; i++) Make("Ring" + i, rings.transform).With<ConstantRotate>().enabled = false;
+        for (int i = 0; i < 8; i++) Make("Ring" + i, rings.transform, default, false).With<ConstantRotate>().enabled = false;
         return root;
     }
 

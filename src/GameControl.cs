@@ -112,6 +112,7 @@ public class GameControl : MonoBehaviour {
 	void Start () {
 		transform.Find ("Canvas").gameObject.SetActive (true);
 		fadeImage = fadeObject.GetComponent<Image>();
+		fadeAlpha = fadeImage.color.a;
 		playerControl = player.gameObject.GetComponent<PlayerControl> ();
 		currentAmbientColor = indoorsAmbientColor;
 		outdoorsAmbientColor = dayAmbientColor;

@@ -9,7 +9,13 @@ public class GameFlowTests : SceneTest
     [Fact]
     public void J1_StartMenuFollowsTheSaveAndStartFadesIntoPlay()
     {
-        Launch();
+        World.Register();
+        Host.Load(World.SceneName);
+        Type("0.1");
+        Assert.InRange(Fade, 0.4f, 0.6f);
+        Assert.False(Game.startupMenu.activeSelf);
+        Type("0.2");
+        Assert.Equal(0, Fade);
         Assert.True(Game.newMenu.activeSelf);
         Assert.False(Game.continueMenu.activeSelf);
         Assert.True(Game.menuCameras[0].activeSelf);
