@@ -108,7 +108,7 @@ public static class World
         }
         var astrolabeBone = Make("AstrolabeBone", armature.transform, new Vector3(0, 0.5f, 0.4f));
         var attunements = Enumerable.Range(0, 8).Select(i => Make("Attunement" + i, astrolabeBone.transform, default, false)).ToArray();
-        var equippedAstrolabe = Make("EquippedAstrolabe", astrolabeBone.transform, default, false);
+        var equippedAstrolabe = Make("EquippedAstrolabe", armature.transform, default, false);
         var cameraTarget = Make("CameraTarget", player.transform, new Vector3(0, 0.5f, 0));
 
         var mainCamera = Make("Main Camera", null, new Vector3(0, 4, -10));

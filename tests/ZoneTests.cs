@@ -145,7 +145,7 @@ public class ZoneTests : SceneTest
     {
         Continue(new Vector3(-10, 1, 75));
         GameObject pickup = GameObject.Find("AstrolabePickup");
-        GameObject equipped = Player.astrolabeBone.transform.Find("EquippedAstrolabe").gameObject;
+        GameObject equipped = Player.playerModel.transform.GetChild(0).Find("EquippedAstrolabe").gameObject;
         Type("Vertical=1 1");
         Walk("", () => Line.text.StartsWith("You found a discarded Astrolabe."), 30);
         Assert.True(Vector3.Distance(pickup.transform.position, Player.astrolabeBone.transform.position) <= 0.1f);
@@ -157,7 +157,7 @@ public class ZoneTests : SceneTest
         Launch();
         Assert.True(GameObject.Find("AstrolabePickup") == null);
         Assert.True(GameObject.Find("Cutscene1") == null);
-        Assert.True(Player.astrolabeBone.transform.Find("EquippedAstrolabe").gameObject.activeSelf);
+        Assert.True(Player.playerModel.transform.GetChild(0).Find("EquippedAstrolabe").gameObject.activeSelf);
     }
 
     [Fact]
