@@ -86,6 +86,7 @@ public class ZoneTests : SceneTest
         Launch();
         Assert.True(Save.slabUnlocks[3]);
         Assert.True(Save.slabList[3].transform.GetChild(0).gameObject.activeSelf);
+        Assert.Null(Save.slabList[3].GetComponentInChildren<DialogBackup>(true));
     }
 
     [Fact]
