@@ -14,7 +14,9 @@ namespace UnityEngine
 
     /// <summary>
     /// Keeps its parameters. With no controller asset, layer 0's state is the bool parameter most
-    /// recently set to true that is still true; any other layer is always in state "None".
+    /// recently set to true that is still true; a trigger still set when that leaves the state as
+    /// it was makes a one-step state of its name. A change of state uses the triggers up. Any
+    /// other layer is always in state "None".
     /// </summary>
     public class Animator : Behaviour
     {
@@ -45,6 +47,8 @@ namespace UnityEngine
         internal void Tick(float dt)
         {
             string next = raised.LastOrDefault(GetBool) ?? "";
+            if (next == state && triggers.Count > 0) next = triggers.First();
+            if (next != state) triggers.Clear();
             stateTime = next == state ? stateTime + dt : 0;
             state = next;
         }

@@ -103,6 +103,24 @@ public class PlayerTests : SceneTest
     }
 
     [Fact]
+    public void J10_LandingOutOfADiveOnAnEdgeReturnsToTheGround()
+    {
+        Continue(new Vector3(0, 1, 0));
+        // Over the wall's edge, so the ground probe from the centre misses and the sweep lands.
+        Player.transform.position = new Vector3(19.6f, 20, 0);
+        Type("0.1");
+        Type("Jump");
+        Type("0.4");
+        Walk("Dive", () => Player.isGrounded);
+        Assert.True(Player.gliderAnim.GetFloat("Glide_Blend") < 0);
+        Type("0.1");
+        Assert.True(Player.currentAnimState.IsName("Grounded_Tree"));
+        Vector3 at = Player.transform.position;
+        Type("Vertical=1 1");
+        Assert.True(Vector3.Distance(at, Player.transform.position) > 2);
+    }
+
+    [Fact]
     public void J11_ClimbTheWallLetGoAndVaultAtTheTop()
     {
         Continue(new Vector3(17, 1, 0));
