@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine: value types with real math (vectors, rotations, colours, gradients).
 using System;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -27,7 +28,6 @@ namespace UnityEngine
         }
 
         public float magnitude => (float)Math.Sqrt(x * x + y * y + z * z);
-        public Vector3 normalized => Normalize(this);
 
         public static Vector3 Normalize(Vector3 v)
         {
@@ -80,7 +80,6 @@ namespace UnityEngine
         /// Unity's order: about z, then x, then y.
         public static Quaternion Euler(float x, float y, float z) =>
             AngleAxis(y, 0, 1, 0) * AngleAxis(x, 1, 0, 0) * AngleAxis(z, 0, 0, 1);
-        public static Quaternion Euler(Vector3 e) => Euler(e.x, e.y, e.z);
 
         public Vector3 eulerAngles
         {
@@ -241,47 +240,32 @@ namespace UnityEngine
 
     public class Gradient
     {
-        GradientColorKey[] colorKeys = new GradientColorKey[0];
-        GradientAlphaKey[] alphaKeys = new GradientAlphaKey[0];
+        GradientColorKey[] colorKeys = { new GradientColorKey { color = new Color(1, 1, 1), time = 0 } };
+        GradientAlphaKey[] alphaKeys = { new GradientAlphaKey { alpha = 1, time = 0 } };
 
         public void SetKeys(GradientColorKey[] colors, GradientAlphaKey[] alphas)
         {
-            colorKeys = (GradientColorKey[])colors.Clone();
-            alphaKeys = (GradientAlphaKey[])alphas.Clone();
-            Array.Sort(colorKeys, (p, q) => p.time.CompareTo(q.time));
-            Array.Sort(alphaKeys, (p, q) => p.time.CompareTo(q.time));
+            colorKeys = colors.OrderBy(k => k.time).ToArray();
+            alphaKeys = alphas.OrderBy(k => k.time).ToArray();
         }
 
         /// Linear between keys; outside them the end keys hold.
         public Color Evaluate(float t)
         {
-            Color c = Color.black;
-            if (colorKeys.Length > 0)
-            {
-                int i = 0;
-                while (i < colorKeys.Length && colorKeys[i].time < t) i++;
-                if (i == 0) c = colorKeys[0].color;
-                else if (i == colorKeys.Length) c = colorKeys[i - 1].color;
-                else
-                {
-                    GradientColorKey lo = colorKeys[i - 1], hi = colorKeys[i];
-                    c = Color.Lerp(lo.color, hi.color, (t - lo.time) / (hi.time - lo.time));
-                }
-            }
-            c.a = 1;
-            if (alphaKeys.Length > 0)
-            {
-                int i = 0;
-                while (i < alphaKeys.Length && alphaKeys[i].time < t) i++;
-                if (i == 0) c.a = alphaKeys[0].alpha;
-                else if (i == alphaKeys.Length) c.a = alphaKeys[i - 1].alpha;
-                else
-                {
-                    GradientAlphaKey lo = alphaKeys[i - 1], hi = alphaKeys[i];
-                    c.a = Mathf.Lerp(lo.alpha, hi.alpha, (t - lo.time) / (hi.time - lo.time));
-                }
-            }
+            float f = Between(colorKeys.Select(k => k.time).ToArray(), t, out int lo, out int hi);
+            Color c = Color.Lerp(colorKeys[lo].color, colorKeys[hi].color, f);
+            f = Between(alphaKeys.Select(k => k.time).ToArray(), t, out lo, out hi);
+            c.a = Mathf.Lerp(alphaKeys[lo].alpha, alphaKeys[hi].alpha, f);
             return c;
+        }
+
+        /// The keys on either side of t and how far t lies from the first toward the second.
+        static float Between(float[] times, float t, out int lo, out int hi)
+        {
+            hi = 0;
+            while (hi < times.Length - 1 && times[hi] < t) hi++;
+            lo = Math.Max(hi - 1, 0);
+            return hi == lo ? 0 : (t - times[lo]) / (times[hi] - times[lo]);
         }
     }
 }

@@ -35,15 +35,14 @@ namespace UnityEngine
         }
 
         /// Deep-copies the object's hierarchy and components; the copy starts at the given place.
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
+        public static GameObject Instantiate(GameObject original, Vector3 position, Quaternion rotation)
         {
-            GameObject source = original as GameObject ?? (original as Component).gameObject;
-            GameObject copy = GameObject.Copy(source, null);
-            copy.name = source.name + "(Clone)";
+            GameObject copy = GameObject.Copy(original, null);
+            copy.name = original.name + "(Clone)";
             copy.transform.position = position;
             copy.transform.rotation = rotation;
-            copy.SetActive(source.activeSelf);
-            return original is GameObject ? copy as T : copy.GetComponent(original.GetType()) as T;
+            copy.SetActive(original.activeSelf);
+            return copy;
         }
     }
 
@@ -89,7 +88,6 @@ namespace UnityEngine
 
         public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
         public T[] GetComponents<T>() => components.OfType<T>().ToArray();
-        public Component GetComponent(Type t) => components.FirstOrDefault(t.IsInstanceOfType);
         public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
 
         /// Depth first, this object first; inactive objects only when asked.
@@ -182,14 +180,13 @@ namespace UnityEngine
         internal bool done;
     }
 
-    public class YieldInstruction { }
-    public class WaitForEndOfFrame : YieldInstruction { }
-    public class WaitForSeconds : YieldInstruction
+    public class WaitForEndOfFrame { }
+    public class WaitForSeconds
     {
         internal float seconds;
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
-    public class WaitUntil : YieldInstruction
+    public class WaitUntil
     {
         internal Func<bool> test;
         public WaitUntil(Func<bool> predicate) { test = predicate; }
