@@ -7,6 +7,15 @@ public class PlayerTests : SceneTest
     static Transform Camera => UnityEngine.Camera.main.transform;
     static Transform Lantern => Player.lanternObject.transform;
 
+    /// Puts the player in the air and jumps into a glide.
+    static void GlideFrom(Vector3 at)
+    {
+        Player.transform.position = at;
+        Type("0.1");
+        Type("Jump");
+        Type("0.4");
+    }
+
     [Fact]
     public void J8_WalkAlongTheViewSprintOnStaminaAndJump()
     {
@@ -74,10 +83,7 @@ public class PlayerTests : SceneTest
     public void J10_GlideDiveRiseFlapBankAndLand()
     {
         Continue(new Vector3(0, 1, 0));
-        Player.transform.position = new Vector3(0, 80, 0);
-        Type("0.1");
-        Type("Jump");
-        Type("0.4");
+        GlideFrom(new Vector3(0, 80, 0));
         Assert.True(Player.isGliding);
         Assert.True(Player.currentAnimState.IsName("Gliding_Tree"));
         Assert.True(Player.velVert > 5);
@@ -107,10 +113,7 @@ public class PlayerTests : SceneTest
     {
         Continue(new Vector3(0, 1, 0));
         // Over the wall's edge, so the ground probe from the centre misses and the sweep lands.
-        Player.transform.position = new Vector3(19.6f, 20, 0);
-        Type("0.1");
-        Type("Jump");
-        Type("0.4");
+        GlideFrom(new Vector3(19.6f, 20, 0));
         Walk("Dive", () => Player.isGrounded);
         Assert.True(Player.gliderAnim.GetFloat("Glide_Blend") < 0);
         Type("0.1");
@@ -204,10 +207,7 @@ public class PlayerTests : SceneTest
         Assert.Same(fresh, World.ambient.GetComponents<AudioSource>().Last());
 
 
-        Player.transform.position = new Vector3(0, 80, 0);
-        Type("0.1");
-        Type("Jump");
-        Type("0.4");
+        GlideFrom(new Vector3(0, 80, 0));
         Type("Dive 1");
         AudioSource wind = World.ambient.GetComponents<AudioSource>().Single(s => s.clip.name == "DiveWind");
         Assert.InRange(wind.volume, 0.08f, 0.12f);
