@@ -7,6 +7,13 @@ public class PlayerTests : SceneTest
     static Transform Camera => UnityEngine.Camera.main.transform;
     static Transform Lantern => Player.lanternObject.transform;
 
+    /// Walks into the wall beside the start at (17, 1, 0) and jumps onto it.
+    static void JumpOntoTheWall()
+    {
+        Type("Horizontal=1 1");
+        Type("Horizontal=1 Jump 0.3");
+    }
+
     /// Puts the player in the air and jumps into a glide.
     static void GlideFrom(Vector3 at)
     {
@@ -127,8 +134,7 @@ public class PlayerTests : SceneTest
     public void J11_ClimbTheWallLetGoAndVaultAtTheTop()
     {
         Continue(new Vector3(17, 1, 0));
-        Type("Horizontal=1 1");
-        Type("Horizontal=1 Jump 0.3");
+        JumpOntoTheWall();
         Assert.True(Player.isClimbing);
         Assert.True(Player.currentAnimState.IsName("Climbing_Tree"));
         float y = Player.transform.position.y;
@@ -140,8 +146,7 @@ public class PlayerTests : SceneTest
         Walk("", () => Player.isGrounded);
 
         Type("1.5");
-        Type("Horizontal=1 1");
-        Type("Horizontal=1 Jump 0.3");
+        JumpOntoTheWall();
         Walk("Vertical=1", () => !Player.isClimbing);
         Walk("Vertical=1", () => Player.isGrounded);
         Assert.InRange(Player.transform.position.y, 7, 7.2f);
@@ -151,8 +156,7 @@ public class PlayerTests : SceneTest
     public void J11_NoStaminaDropsTheClimber()
     {
         Continue(new Vector3(17, 1, 0));
-        Type("Horizontal=1 1");
-        Type("Horizontal=1 Jump 0.3");
+        JumpOntoTheWall();
         Assert.True(Player.isClimbing);
         Type("30");
         Assert.True(Player.isClimbing);
