@@ -8,11 +8,12 @@ using UnityEngine.UI;
 /// <summary>
 /// The host's part: loads the scene, reads typed input a line at a time, runs frames of 1/60 s and
 /// prints what the screen would show. A line names held buttons, axes as Name=value (_ for a space)
-/// and a number of seconds to hold them; "click NAME" presses a menu button.
+/// and a number of seconds to hold them; "click NAME" presses a menu button that is on screen.
 /// </summary>
 public static class Program
 {
     public const float FrameTime = 1f / 60;
+    static bool quit;
     static readonly string[] animStates = { "Grounded_Tree", "Gliding_Tree", "Climbing_Tree", "Wake", "CutsceneFlying", "Lantern_Equip", "Astrolabe_Equip" };
 
     public static void Main()
@@ -20,12 +21,7 @@ public static class Program
         Start();
         Console.WriteLine(Status());
         string line;
-        while ((line = Console.ReadLine()) != null)
-        {
-            bool quit = line.Trim() == "click Quit";
-            Console.WriteLine(Enter(line));
-            if (quit) return;
-        }
+        while (!quit && (line = Console.ReadLine()) != null) Console.WriteLine(Enter(line));
     }
 
     public static void Start()
@@ -45,14 +41,18 @@ public static class Program
         float seconds = FrameTime;
         if (words.Length == 2 && words[0] == "click")
         {
-            Click(words[1]);
+            if (!Click(words[1])) return "not on screen: " + words[1];
         }
         else
         {
             foreach (string word in words)
             {
                 string[] pair = word.Split('=');
-                if (pair.Length == 2) axes[pair[0].Replace('_', ' ')] = float.Parse(pair[1], CultureInfo.InvariantCulture);
+                if (pair.Length == 2)
+                {
+                    if (!float.TryParse(pair[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float value)) return "not a number: " + word;
+                    axes[pair[0].Replace('_', ' ')] = value;
+                }
                 else if (float.TryParse(word, NumberStyles.Float, CultureInfo.InvariantCulture, out float s)) seconds = s;
                 else buttons.Add(word);
             }
@@ -67,10 +67,12 @@ public static class Program
         for (int i = Math.Max(1, (int)Math.Round(seconds / FrameTime)); i > 0; i--) Host.Frame(FrameTime);
     }
 
-    /// Presses a menu button as the scene wires it.
-    static void Click(string button)
+    /// Presses a menu button as the scene wires it, only while its menu is on screen.
+    static bool Click(string button)
     {
         GameControl game = World.gameControl;
+        GameObject menu = button == "Start" ? game.startupMenu : game.pauseMenu;
+        if (!menu.activeInHierarchy) return false;
         switch (button)
         {
             case "Start":
@@ -88,8 +90,12 @@ public static class Program
                 break;
             case "Quit":
                 game.SaveGame(true);
+                quit = true;
                 break;
+            default:
+                return false;
         }
+        return true;
     }
 
     public static string Status()

@@ -150,9 +150,9 @@ public static class World
         var sun = Make("Sun").With<Light>();
         var moon = Make("Moon").With<Light>();
         var introMusic = Make("IntroMusic", null, default, false);
-        introMusic.With<AudioSource>();
+        introMusic.With<AudioSource>().clip = new AudioClip("Intro");
         var menuMusic = Make("MenuMusic");
-        menuMusic.With<AudioSource>();
+        menuMusic.With<AudioSource>().clip = new AudioClip("Menu");
         var leaves = new Material("GlowingLeaves");
         leaves.color = new Color(0.2f, 0.9f, 0.4f);
         var windows = new Material("GlowingWindows");

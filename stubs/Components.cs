@@ -107,8 +107,10 @@ namespace UnityEngine
         public AudioClip clip;
         public float volume = 1;
         public bool loop;
+        public bool playOnAwake = true;
         public bool isPlaying { get; private set; }
         public void Play() => isPlaying = clip != null;
+        void Awake() { if (playOnAwake && enabled) Play(); }
         public void PlayOneShot(AudioClip clip, float volumeScale) { }
     }
 

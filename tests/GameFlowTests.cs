@@ -29,6 +29,9 @@ public class GameFlowTests : SceneTest
         Assert.False(Game.newMenu.activeSelf);
         Assert.True(Game.menuCameras[1].activeSelf);
         Assert.False(Game.menuCameras[0].activeSelf);
+        Assert.True(Game.menuMusic.GetComponent<AudioSource>().isPlaying);
+        Assert.Equal("not on screen: Quit", Type("click Quit"));
+        Assert.Equal(World.TeleportPoint(12), Save.playerPosition);
 
         Type("click Start");
         Assert.False(Game.startupMenu.activeSelf);
@@ -78,6 +81,7 @@ public class GameFlowTests : SceneTest
         Assert.Equal(0.65f, Time.timeScale);
         Assert.True(Player.isGliding);
         Assert.False(Player.inputAble);
+        Assert.True(Game.introMusic.GetComponent<AudioSource>().isPlaying);
         Assert.True(Player.transform.position.y > 500);
 
         Walk("1", () => Player.inputAble, 40);
@@ -123,6 +127,7 @@ public class GameFlowTests : SceneTest
         Type("Vertical=1 1");
         Type("0.5");
         Vector3 spot = Player.transform.position;
+        Type("Pause");
         Type("click Quit");
 
         Launch();
@@ -136,7 +141,8 @@ public class GameFlowTests : SceneTest
     public void J4_QuitInTheAirSavesTheTeleportPoint()
     {
         Continue(new Vector3(0, 1, 0));
-        Type("Jump 0.2");
+        Player.transform.position = new Vector3(0, 20, 0);
+        Type("Pause");
         Assert.False(Player.isGrounded);
         Type("click Quit");
         Assert.Equal(World.TeleportPoint(Game.teleportIndex), Save.playerPosition);
@@ -146,6 +152,7 @@ public class GameFlowTests : SceneTest
     public void J5_AstrolabeGoesToTheShrineThenItsPointThenTheStartMenu()
     {
         Continue(new Vector3(0, 1, 0));
+        Type("Pause");
         Type("click Astrolabe");
         Assert.Equal(8, Game.teleportIndex);
         Assert.False(Game.isIndoors);
@@ -158,11 +165,13 @@ public class GameFlowTests : SceneTest
         Assert.Equal(World.TeleportPoint(8), Player.transform.position);
 
         Save.cutsceneCompleted[2] = true;
+        Type("Pause");
         Type("click Astrolabe");
         Type("5");
         Assert.Equal(World.TeleportPoint(9), Player.transform.position);
 
         Save.cutsceneCompleted[3] = true;
+        Type("Pause");
         Type("click Astrolabe");
         GameObject before = World.player;
         Type("2.5");
@@ -192,6 +201,9 @@ public class GameFlowTests : SceneTest
         Assert.False(Game.pauseMenu.activeSelf);
 
         Continue(new Vector3(0, 1, 0));
+        Assert.Equal("not on screen: Astrolabe", Type("click Astrolabe"));
+        Assert.Equal("not a number: Vertical=abc", Type("Vertical=abc 1"));
+        Assert.Equal(0, Fade);
         Type("Pause");
         Assert.True(Game.pauseMenu.activeSelf);
         Assert.False(Player.inputAble);

@@ -194,6 +194,9 @@ public class PlayerTests : SceneTest
     public void J13_AmbientCrossfadesMusicPlaysAndTheDiveWindFades()
     {
         Continue(new Vector3(0, 1, 0));
+        AudioSource ambient = World.ambient.GetComponent<AudioSource>();
+        Assert.True(ambient.isPlaying);
+        Assert.Equal(0.2f, ambient.volume);
         AudioSource music = Player.musicClipObject.GetComponent<AudioSource>();
         Assert.False(music.isPlaying);
         Type("4");
