@@ -154,7 +154,7 @@ public static class World
         var menuMusic = Make("MenuMusic");
         menuMusic.With<AudioSource>().clip = new AudioClip("Menu");
         var leaves = new Material("GlowingLeaves");
-        leaves.color = new Color(0.2f, 0.9f, 0.4f);
+        leaves.SetColor("_EmissionColor", new Color(0.2f, 0.9f, 0.4f));
         var windows = new Material("GlowingWindows");
         windows.SetColor("_EmissionColor", new Color(1, 0.8f, 0.3f));
 

@@ -245,6 +245,7 @@ public class Dialog : MonoBehaviour
             {
                 phraseIndex = 0;
                 textBox.font = dialogFont;
+                StopAllCoroutines();
                 StartCoroutine(dialogFadeOut(false));
             }
         }
@@ -265,6 +266,7 @@ public class Dialog : MonoBehaviour
             {
                 textBox.font = dialogFont;
             }
+            StopAllCoroutines();
             StartCoroutine(dialogFadeOut(false));
         }
     }

@@ -93,11 +93,13 @@ public class DialogActivate : MonoBehaviour
         {
             if (npcControl.inputAble == false)
             {
+                StopAllCoroutines();
                 StartCoroutine(dialogFadeOut(false));
             }
         }
         else if (other.tag == "Player" && npcControl == null)
         {
+            StopAllCoroutines();
             StartCoroutine(dialogFadeOut(false));
         }
     }
@@ -106,6 +108,7 @@ public class DialogActivate : MonoBehaviour
     {
         if (other.tag == "Player" )
         {
+            StopAllCoroutines();
             StartCoroutine(dialogFadeOut(true));
         }
     }

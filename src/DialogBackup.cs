@@ -51,8 +51,10 @@ public class DialogBackup : MonoBehaviour
 
         gameControl = gameController.GetComponent<GameControl>();
         textBox = dialogBox.GetComponentInChildren<Text>();
-        // Unlike Dialog, assumes a parent exists; a root object throws here.
-        npcControl = transform.parent.GetComponent<NPCControl>();
+        if (transform.parent != null)
+        {
+            npcControl = transform.parent.GetComponent<NPCControl>();
+        }
         if (interactOnly)
         {
             if(gameControl == null)

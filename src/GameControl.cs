@@ -120,7 +120,7 @@ public class GameControl : MonoBehaviour {
 		moonLight = moonObject.GetComponent<Light>();
 		// Captured before Update first writes these shared materials; they are the full-strength
 		// targets for the night glow.
-		glowingLeavesColor = glowingLeaves.color;
+		glowingLeavesColor = glowingLeaves.GetColor ("_EmissionColor");
 		glowingWindowsColor = glowingWindows.GetColor ("_EmissionColor");
 		SetupGradient ();
 		LoadGame ();
@@ -278,6 +278,7 @@ public class GameControl : MonoBehaviour {
 				playerControl.CrossfadeAmbient(playerControl.currentAmbient, playerControl.ambientVolume);
 				yield return new WaitForSeconds (0.5f);
 				Unpause ();
+				playerControl.inputAble = false;
 				// Clearing to None and then setting FreezeRotation lifts the FreezeAll applied
 				// above while keeping the body upright.
 				playerControl.gameObject.GetComponent<Rigidbody> ().constraints = RigidbodyConstraints.None;

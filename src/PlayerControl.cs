@@ -151,10 +151,9 @@ public class PlayerControl : MonoBehaviour {
                 else
                 {
                     soundTimer = Random.Range(180f, 250f);
-                    // The int overload of Random.Range excludes its upper bound, so with an upper
-                    // bound of Length - 1 the last music clip is never picked; with a single clip
-                    // the range is (0, 0) and index 0 is returned.
-                    clipAudio.clip = musicClips[Random.Range(0, musicClips.Length - 1)];
+                    // The int overload of Random.Range excludes its upper bound, so any clip can be
+                    // picked.
+                    clipAudio.clip = musicClips[Random.Range(0, musicClips.Length)];
                     clipAudio.Play();
                 }
             }

@@ -141,12 +141,12 @@ public class PlayerCutscene : MonoBehaviour
         {
             astrolabeSpin = Instantiate(astrolabePickup, astrolabeBone.transform.position, Quaternion.Euler(90, 0, 0));
             Transform[] astrolabeSpinAttuneList = new Transform[8];
-            // This reassignment replaces the 8-element array; the result must hold at least 8
-            // transforms, or indexes 0 to 7 below throw.
+            // This reassignment replaces the 8-element array; the result starts with the rings'
+            // parent itself, so it must hold at least 9 transforms, or indexes 1 to 8 below throw.
             astrolabeSpinAttuneList = astrolabeSpin.transform.GetChild(0).GetChild(0).GetComponentsInChildren<Transform>(true);
             int slabUnlockCount = 0;
-            // Slabs 0 to 6 each light their own attunement; index 7 is shown only when all seven
-            // are unlocked.
+            // Slabs 0 to 6 each light their own attunement; attunement 7 is shown only when all
+            // seven are unlocked.
             for (int i = 0; i < 7; i++)
             {
                 bool[] arr = new bool[8];
@@ -155,12 +155,12 @@ public class PlayerCutscene : MonoBehaviour
                 {
                     slabUnlockCount++;
                     SaveControl.control.slabList[i].transform.GetChild(0).gameObject.SetActive(true);
-                    astrolabeSpinAttuneList[i].gameObject.SetActive(true);
+                    astrolabeSpinAttuneList[i + 1].gameObject.SetActive(true);
                 }
             }
             if (slabUnlockCount >= 7)
             {
-                astrolabeSpinAttuneList[7].gameObject.SetActive(true);
+                astrolabeSpinAttuneList[8].gameObject.SetActive(true);
             }
         }
         ConstantRotate[] conRotList = astrolabeSpin.GetComponentsInChildren<ConstantRotate>(true);
@@ -333,12 +333,12 @@ public class PlayerCutscene : MonoBehaviour
                 {
                     slabUnlockCount++;
                     SaveControl.control.slabList[i].transform.GetChild(0).gameObject.SetActive(true);
-                    astrolabeSpinAttuneList[i].gameObject.SetActive(true);
+                    astrolabeSpinAttuneList[i + 1].gameObject.SetActive(true);
                 }
             }
             if (slabUnlockCount >= 7)
             {
-                astrolabeSpinAttuneList[7].gameObject.SetActive(true);
+                astrolabeSpinAttuneList[8].gameObject.SetActive(true);
             }
         }
         ConstantRotate[] conRotList = astrolabeSpin.GetComponentsInChildren<ConstantRotate>(true);

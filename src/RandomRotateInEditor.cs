@@ -15,6 +15,8 @@ public class RandomRotateInEditor : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
+        if (Application.isPlaying)
+            return;
         // Update counts up to 10 before acting, then resets, so changes happen on every 11th call.
         if(stop < 10)
         {

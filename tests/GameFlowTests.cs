@@ -245,7 +245,7 @@ public class GameFlowTests : SceneTest
         Game.timeOfDay = 1.3f;
         Type("");
         Assert.Same(Game.skyboxNight, RenderSettings.skybox);
-        Assert.Equal(Game.glowingLeaves.color, Game.glowingLeaves.GetColor("_EmissionColor"));
+        Assert.Equal(new Color(0.2f, 0.9f, 0.4f), Game.glowingLeaves.GetColor("_EmissionColor"));
         Assert.Equal(0.6f, moon.intensity);
 
         Game.timeOfDay = 1.6f;

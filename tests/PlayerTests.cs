@@ -199,7 +199,7 @@ public class PlayerTests : SceneTest
         Assert.Equal(0.2f, ambient.volume);
         AudioSource music = Player.musicClipObject.GetComponent<AudioSource>();
         Assert.False(music.isPlaying);
-        Type("4");
+        Type("5");
         Assert.True(music.isPlaying);
         Assert.Equal("Theme", music.clip.name);
 

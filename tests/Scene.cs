@@ -21,6 +21,7 @@ public abstract class SceneTest : IDisposable
     {
         Application.persistentDataPath = saveFolder;
         Time.timeScale = 1;
+        Application.isPlaying = true;
         Host.errors.Clear();
     }
 

@@ -45,6 +45,21 @@ public class ZoneTests : SceneTest
     }
 
     [Fact]
+    public void J14_ComingBackWhileTheBoxFadesOutShowsItAgain()
+    {
+        Continue(new Vector3(0, 1, 24));
+        Player.transform.position = new Vector3(0, 1, 28);
+        Type("1");
+        Assert.True(Shown);
+        Player.transform.position = new Vector3(0, 1, 24);
+        Type("0.2");
+        Player.transform.position = new Vector3(0, 1, 28);
+        Type("1");
+        Assert.True(Shown);
+        Assert.Equal("Hello, traveller.", Line.text);
+    }
+
+    [Fact]
     public void J15_LockedStoneIgnoresInteractUnlockedOneTeleports()
     {
         Continue(new Vector3(20, 1, 55));
@@ -87,6 +102,52 @@ public class ZoneTests : SceneTest
         Assert.True(Save.slabUnlocks[3]);
         Assert.True(Save.slabList[3].transform.GetChild(0).gameObject.activeSelf);
         Assert.Null(Save.slabList[3].GetComponentInChildren<DialogBackup>(true));
+    }
+
+    [Fact]
+    public void J16_LeavingOrComingBackMidFadeEndsWithTheRightBox()
+    {
+        Continue(new Vector3(0, 1, 142));
+        Player.transform.position = new Vector3(0, 1, 146);
+        Type("0.2");
+        Player.transform.position = new Vector3(0, 1, 142);
+        Type("1");
+        Assert.False(World.dialogBox.activeSelf);
+
+        Player.transform.position = new Vector3(0, 1, 146);
+        Type("1");
+        Assert.True(Shown);
+        Player.transform.position = new Vector3(0, 1, 142);
+        Type("0.2");
+        Player.transform.position = new Vector3(0, 1, 146);
+        Type("1");
+        Assert.True(Shown);
+    }
+
+    [Fact]
+    public void J16_ASlabZoneAtTheSceneRootWaitsForThePlayer()
+    {
+        Continue(new Vector3(30, 1, 142));
+        var zone = new GameObject("LoneSlabZone");
+        zone.transform.position = new Vector3(30, 1, 147);
+        var box = zone.AddComponent<BoxCollider>();
+        box.size = new Vector3(4, 4, 4);
+        box.isTrigger = true;
+        zone.AddComponent<DialogActivate>();
+        var slab = zone.AddComponent<DialogBackup>();
+        slab.interactOnly = slab.attunementSlab = true;
+        slab.teleportIndex = 3;
+        slab.uniquePhrases = new[] { "A lone slab." };
+        slab.repeatedPhrases = new string[0];
+        slab.movementCommands = new Vector3[0];
+        Type("Dive");
+        Assert.False(Game.teleportUnlocks[3]);
+
+        Player.transform.position = new Vector3(30, 1, 146);
+        Type("1");
+        Assert.True(Shown);
+        Type("Dive");
+        Assert.True(Game.teleportUnlocks[3]);
     }
 
     [Fact]
@@ -168,7 +229,7 @@ public class ZoneTests : SceneTest
         Type("Vertical=1 1");
         Walk("", () => GameObject.Find("AstrolabeDisplay(Clone)") != null, 30);
         Transform rings = GameObject.Find("AstrolabeDisplay(Clone)").transform.GetChild(0).GetChild(0);
-        Assert.Single(rings.GetComponentsInChildren<ConstantRotate>(), r => r.transform != rings);
+        Assert.Equal("Ring2", Assert.Single(rings.GetComponentsInChildren<ConstantRotate>(), r => r.transform != rings).name);
         Quaternion before = rings.localRotation;
         Type("0.5");
         Assert.NotEqual(before.eulerAngles.z, rings.localRotation.eulerAngles.z, 0);
@@ -182,8 +243,11 @@ public class ZoneTests : SceneTest
     [Fact]
     public void J20_EndingReloadsIntoTheStartMenuWithTheEndingCamera()
     {
-        Continue(new Vector3(30, 1, 75));
+        Continue(new Vector3(30, 1, 75), s => s.slabUnlocks[0] = true);
         Type("Vertical=1 1");
+        Walk("", () => GameObject.Find("AstrolabeDisplay(Clone)") != null, 30);
+        Transform rings = GameObject.Find("AstrolabeDisplay(Clone)").transform.GetChild(0).GetChild(0);
+        Assert.Equal("Ring0", Assert.Single(rings.GetComponentsInChildren<ConstantRotate>(), r => r.transform != rings).name);
         Walk("", () => Line.text == "Long live the Corvidae.", 90);
         Walk("", () => Game.startupMenu.activeSelf, 20);
         Assert.True(Game.continueMenu.activeSelf);
@@ -203,11 +267,14 @@ public class ZoneTests : SceneTest
     }
 
     [Fact]
-    public void J22_RockSpinsAndDropsOntoTheFloorEveryEleventhFrame()
+    public void J22_RockSpinsAndDropsOntoTheFloorEveryEleventhFrameInTheEditorOnly()
     {
         Launch();
         Transform rock = World.rock.transform;
-        rock.position = new Vector3(8, 3, 10);
+        Assert.Equal(new Vector3(8, 3, 10), rock.position);
+        Assert.Equal(Quaternion.identity, rock.rotation);
+
+        Application.isPlaying = false;
         Walk("", () => rock.position.y == 0.5f, 0.2f);
         rock.position = new Vector3(8, 3, 10);
         Quaternion spin = rock.rotation;
