@@ -7,6 +7,25 @@ public class ZoneTests : SceneTest
     static Text Line => World.dialogBox.GetComponentInChildren<Text>(true);
     static bool Shown => World.dialogBox.activeSelf && World.dialogBox.GetComponent<Image>().color.a >= 1;
 
+    /// Shows the zone's box, steps out for a fifth of a second while it fades out, and steps back in.
+    static void ComeBackMidFadeOut(Vector3 inside, Vector3 outside)
+    {
+        Player.transform.position = inside;
+        Type("1");
+        Assert.True(Shown);
+        Player.transform.position = outside;
+        Type("0.2");
+        Player.transform.position = inside;
+        Type("1");
+    }
+
+    /// Waits for the cutscene's spinning astrolabe and returns its rings.
+    static Transform SpinningRings()
+    {
+        Walk("", () => GameObject.Find("AstrolabeDisplay(Clone)") != null, 30);
+        return GameObject.Find("AstrolabeDisplay(Clone)").transform.GetChild(0).GetChild(0);
+    }
+
     [Fact]
     public void J14_NpcTalksThenWalksAndRepeats()
     {
@@ -48,13 +67,7 @@ public class ZoneTests : SceneTest
     public void J14_ComingBackWhileTheBoxFadesOutShowsItAgain()
     {
         Continue(new Vector3(0, 1, 24));
-        Player.transform.position = new Vector3(0, 1, 28);
-        Type("1");
-        Assert.True(Shown);
-        Player.transform.position = new Vector3(0, 1, 24);
-        Type("0.2");
-        Player.transform.position = new Vector3(0, 1, 28);
-        Type("1");
+        ComeBackMidFadeOut(new Vector3(0, 1, 28), new Vector3(0, 1, 24));
         Assert.True(Shown);
         Assert.Equal("Hello, traveller.", Line.text);
     }
@@ -114,13 +127,7 @@ public class ZoneTests : SceneTest
         Type("1");
         Assert.False(World.dialogBox.activeSelf);
 
-        Player.transform.position = new Vector3(0, 1, 146);
-        Type("1");
-        Assert.True(Shown);
-        Player.transform.position = new Vector3(0, 1, 142);
-        Type("0.2");
-        Player.transform.position = new Vector3(0, 1, 146);
-        Type("1");
+        ComeBackMidFadeOut(new Vector3(0, 1, 146), new Vector3(0, 1, 142));
         Assert.True(Shown);
     }
 
@@ -227,8 +234,7 @@ public class ZoneTests : SceneTest
     {
         Continue(new Vector3(10, 1, 75), s => s.slabUnlocks[2] = true);
         Type("Vertical=1 1");
-        Walk("", () => GameObject.Find("AstrolabeDisplay(Clone)") != null, 30);
-        Transform rings = GameObject.Find("AstrolabeDisplay(Clone)").transform.GetChild(0).GetChild(0);
+        Transform rings = SpinningRings();
         Assert.Equal("Ring2", Assert.Single(rings.GetComponentsInChildren<ConstantRotate>(), r => r.transform != rings).name);
         Quaternion before = rings.localRotation;
         Type("0.5");
@@ -245,8 +251,7 @@ public class ZoneTests : SceneTest
     {
         Continue(new Vector3(30, 1, 75), s => s.slabUnlocks[0] = true);
         Type("Vertical=1 1");
-        Walk("", () => GameObject.Find("AstrolabeDisplay(Clone)") != null, 30);
-        Transform rings = GameObject.Find("AstrolabeDisplay(Clone)").transform.GetChild(0).GetChild(0);
+        Transform rings = SpinningRings();
         Assert.Equal("Ring0", Assert.Single(rings.GetComponentsInChildren<ConstantRotate>(), r => r.transform != rings).name);
         Walk("", () => Line.text == "Long live the Corvidae.", 90);
         Walk("", () => Game.startupMenu.activeSelf, 20);
