@@ -140,18 +140,15 @@ public class PlayerCutscene : MonoBehaviour
         if (astrolabeSpin == null)
         {
             astrolabeSpin = Instantiate(astrolabePickup, astrolabeBone.transform.position, Quaternion.Euler(90, 0, 0));
-            Transform[] astrolabeSpinAttuneList = new Transform[8];
-            // This reassignment replaces the 8-element array; the result starts with the rings'
-            // parent itself, so it must hold at least 9 transforms, or indexes 1 to 8 below throw.
-            astrolabeSpinAttuneList = astrolabeSpin.transform.GetChild(0).GetChild(0).GetComponentsInChildren<Transform>(true);
+            // The list starts with the rings' parent itself, so it must hold at least 9 transforms,
+            // or indexes 1 to 8 below throw.
+            Transform[] astrolabeSpinAttuneList = astrolabeSpin.transform.GetChild(0).GetChild(0).GetComponentsInChildren<Transform>(true);
             int slabUnlockCount = 0;
             // Slabs 0 to 6 each light their own attunement; attunement 7 is shown only when all
             // seven are unlocked.
             for (int i = 0; i < 7; i++)
             {
-                bool[] arr = new bool[8];
-                arr[i] = SaveControl.control.slabUnlocks[i];
-                if (arr[i])
+                if (SaveControl.control.slabUnlocks[i])
                 {
                     slabUnlockCount++;
                     SaveControl.control.slabList[i].transform.GetChild(0).gameObject.SetActive(true);
@@ -322,14 +319,11 @@ public class PlayerCutscene : MonoBehaviour
         if (astrolabeSpin == null)
         {
             astrolabeSpin = Instantiate(astrolabePickup, astrolabeBone.transform.position, Quaternion.Euler(90, 0, 0));
-            Transform[] astrolabeSpinAttuneList = new Transform[8];
-            astrolabeSpinAttuneList = astrolabeSpin.transform.GetChild(0).GetChild(0).GetComponentsInChildren<Transform>(true);
+            Transform[] astrolabeSpinAttuneList = astrolabeSpin.transform.GetChild(0).GetChild(0).GetComponentsInChildren<Transform>(true);
             int slabUnlockCount = 0;
             for (int i = 0; i < 7; i++)
             {
-                bool[] arr = new bool[8];
-                arr[i] = SaveControl.control.slabUnlocks[i];
-                if (arr[i])
+                if (SaveControl.control.slabUnlocks[i])
                 {
                     slabUnlockCount++;
                     SaveControl.control.slabList[i].transform.GetChild(0).gameObject.SetActive(true);
