@@ -113,7 +113,7 @@ public class GameControl : MonoBehaviour {
 		transform.Find ("Canvas").gameObject.SetActive (true);
 		fadeImage = fadeObject.GetComponent<Image>();
 		fadeAlpha = fadeImage.color.a;
-		playerControl = player.gameObject.GetComponent<PlayerControl> ();
+		playerControl = player.GetComponent<PlayerControl> ();
 		currentAmbientColor = indoorsAmbientColor;
 		outdoorsAmbientColor = dayAmbientColor;
 		sunLight = sunObject.GetComponent<Light> ();
@@ -229,11 +229,11 @@ public class GameControl : MonoBehaviour {
 			// Ten times the normal fade rate, e.g. fadeSpeed 0.5 clears the screen in 0.2 s
 			// instead of 2 s.
 			while (fadeImage.color.a > 0) {
-				Color displayFadeAlpha = fadeImage.color;
+				Color fadeColor = fadeImage.color;
 				fadeAlpha -= fadeSpeed * 10 * Time.deltaTime;
 				fadeAlpha = Mathf.Clamp01 (fadeAlpha);
-				displayFadeAlpha.a = fadeAlpha;
-				fadeImage.color = displayFadeAlpha;
+				fadeColor.a = fadeAlpha;
+				fadeImage.color = fadeColor;
 				yield return new WaitForEndOfFrame ();
 			}
 			
@@ -284,11 +284,11 @@ public class GameControl : MonoBehaviour {
 				playerControl.gameObject.GetComponent<Rigidbody> ().constraints = RigidbodyConstraints.None;
 				playerControl.gameObject.GetComponent<Rigidbody> ().constraints = RigidbodyConstraints.FreezeRotation;
 				while (fadeImage.color.a > 0) {
-					Color displayFadeAlpha = fadeImage.color;
+					Color fadeColor = fadeImage.color;
 					fadeAlpha -= fadeSpeed * Time.deltaTime;
 					fadeAlpha = Mathf.Clamp01 (fadeAlpha);
-					displayFadeAlpha.a = fadeAlpha;
-					fadeImage.color = displayFadeAlpha;
+					fadeColor.a = fadeAlpha;
+					fadeImage.color = fadeColor;
 					yield return new WaitForEndOfFrame ();
 				}
 				yield return new WaitUntil (() => fadeImage.color.a <= 0);
@@ -312,10 +312,10 @@ public class GameControl : MonoBehaviour {
 			musicPlayer = obj.GetComponent<AudioSource> ();
 		}
 		if (musicPlayer != null) {
-			float lmVolume = musicPlayer.volume;
-			while (lmVolume > 0) {
-				lmVolume -= Time.deltaTime * 0.2f;
-				musicPlayer.volume = lmVolume;
+			float volume = musicPlayer.volume;
+			while (volume > 0) {
+				volume -= Time.deltaTime * 0.2f;
+				musicPlayer.volume = volume;
 				yield return new WaitForEndOfFrame ();
 			}
 			yield return new WaitForEndOfFrame ();
@@ -343,8 +343,8 @@ public class GameControl : MonoBehaviour {
 		isIndoors = false;
 		playerControl.cutsceneDestination = new Vector3 (-1216.075f, player.transform.position.y, 340.21f);
 
-		player.gameObject.GetComponent<Rigidbody> ().constraints = RigidbodyConstraints.None;
-		player.gameObject.GetComponent<Rigidbody> ().constraints = RigidbodyConstraints.FreezeRotation;
+		player.GetComponent<Rigidbody> ().constraints = RigidbodyConstraints.None;
+		player.GetComponent<Rigidbody> ().constraints = RigidbodyConstraints.FreezeRotation;
 		
 		playerControl.gravGlide = 0f;
 		
@@ -366,11 +366,11 @@ public class GameControl : MonoBehaviour {
 		
 		// Fade Out
 		while (fadeImage.color.a > 0) {
-			Color displayFadeAlpha = fadeImage.color;
+			Color fadeColor = fadeImage.color;
 			fadeAlpha -= fadeSpeed * Time.deltaTime;
 			fadeAlpha = Mathf.Clamp01 (fadeAlpha);
-			displayFadeAlpha.a = fadeAlpha;
-			fadeImage.color = displayFadeAlpha;
+			fadeColor.a = fadeAlpha;
+			fadeImage.color = fadeColor;
 			yield return new WaitForEndOfFrame ();
 		}
 		
@@ -401,11 +401,11 @@ public class GameControl : MonoBehaviour {
 		isFading = true;
 		// This fade goes to black, while FadeOut tints with the current ambient colour.
 		while (fadeImage.color.a < 1) {
-			Color displayFadeAlpha = Color.black;
+			Color fadeColor = Color.black;
 			fadeAlpha += fadeSpeed * Time.deltaTime;
 			fadeAlpha = Mathf.Clamp01 (fadeAlpha);
-			displayFadeAlpha.a = fadeAlpha;
-			fadeImage.color = displayFadeAlpha;
+			fadeColor.a = fadeAlpha;
+			fadeImage.color = fadeColor;
 			yield return new WaitForEndOfFrame ();
 		}
 		
@@ -463,11 +463,11 @@ public class GameControl : MonoBehaviour {
 		RenderSettings.fogDensity = 0.0015f;
 
 		while (fadeImage.color.a > 0) {
-            Color displayFadeAlpha = fadeImage.color;
+            Color fadeColor = fadeImage.color;
 			fadeAlpha -= fadeSpeed * Time.deltaTime;
 			fadeAlpha = Mathf.Clamp01 (fadeAlpha);
-			displayFadeAlpha.a = fadeAlpha;
-			fadeImage.color = displayFadeAlpha;
+			fadeColor.a = fadeAlpha;
+			fadeImage.color = fadeColor;
 			yield return new WaitForEndOfFrame ();
 		}
 		yield return new WaitUntil (() => fadeImage.color.a <= 0);
@@ -545,11 +545,11 @@ public class GameControl : MonoBehaviour {
 		while (fadeImage.color.a < 1) {
 			// The overlay takes the current ambient colour, so the screen fades toward the scene's
 			// light.
-			Color displayFadeAlpha = currentAmbientColor;
+			Color fadeColor = currentAmbientColor;
 			fadeAlpha += speed * Time.deltaTime;
 			fadeAlpha = Mathf.Clamp01 (fadeAlpha);
-			displayFadeAlpha.a = fadeAlpha;
-			fadeImage.color = displayFadeAlpha;			
+			fadeColor.a = fadeAlpha;
+			fadeImage.color = fadeColor;			
 			yield return new WaitForEndOfFrame ();
 		}
 		yield return new WaitUntil (() => fadeImage.color.a == 1);
