@@ -181,9 +181,9 @@ public class PlayerControl : MonoBehaviour {
             {
                 Vector3 relMove = cutsceneDestination - transform.position;
                 Quaternion cameraRot = Quaternion.Inverse(Quaternion.LookRotation(Vector3.Normalize(new Vector3(Camera.main.transform.forward.x, 0, Camera.main.transform.forward.z))));
-                Vector3 xyz = Vector3.Normalize(cameraRot * relMove);
-                forwardSpeed = xyz.z;
-                sideSpeed = xyz.x;
+                Vector3 moveDirection = Vector3.Normalize(cameraRot * relMove);
+                forwardSpeed = moveDirection.z;
+                sideSpeed = moveDirection.x;
             }
             else
             {
@@ -304,7 +304,7 @@ public class PlayerControl : MonoBehaviour {
         }
 
         //PLAYER ROTATION----------------
-        Vector3 f = Vector3.Normalize(new Vector3(Camera.main.transform.forward.x, 0, Camera.main.transform.forward.z));
+        Vector3 forward = Vector3.Normalize(new Vector3(Camera.main.transform.forward.x, 0, Camera.main.transform.forward.z));
         Vector3 right = Vector3.Normalize(new Vector3(Camera.main.transform.right.x, 0, Camera.main.transform.right.z));
         if (isGrounded)
             if (transform.rotation.eulerAngles.z != 0)
@@ -314,14 +314,14 @@ public class PlayerControl : MonoBehaviour {
         if (forwardSpeed == 0 && sideSpeed == 0)
         {
             if (isGliding)
-                playerModel.transform.localRotation = Quaternion.Lerp(playerModel.transform.localRotation, Quaternion.Euler(0, 0, 0), Time.deltaTime * rotateSpeedGliding);
+                playerModel.transform.localRotation = Quaternion.Lerp(playerModel.transform.localRotation, Quaternion.identity, Time.deltaTime * rotateSpeedGliding);
             else
-                playerModel.transform.localRotation = Quaternion.Euler(0, 0, 0);
+                playerModel.transform.localRotation = Quaternion.identity;
         }
         else
         {
             Vector3 inputVect = Vector3.Normalize(new Vector3(sideSpeed, 0, forwardSpeed));
-            Quaternion newLookRotation = Quaternion.LookRotation(Quaternion.LookRotation(f) * inputVect);
+            Quaternion newLookRotation = Quaternion.LookRotation(Quaternion.LookRotation(forward) * inputVect);
             if (isGliding)
             {
                 // Pulling back while gliding does not turn the glider around. Forward input is
@@ -329,7 +329,7 @@ public class PlayerControl : MonoBehaviour {
                 if (forwardSpeed < 0)
                 {
                     inputVect = Vector3.Normalize(new Vector3(sideSpeed, 0, -forwardSpeed));
-                    newLookRotation = Quaternion.LookRotation(Quaternion.LookRotation(f) * inputVect);
+                    newLookRotation = Quaternion.LookRotation(Quaternion.LookRotation(forward) * inputVect);
                 }
 
                 // The yaw between the target heading and the current heading becomes a bank (z
@@ -361,11 +361,11 @@ public class PlayerControl : MonoBehaviour {
             else if (!isClimbing && !isGliding)
             {
                 transform.rotation = Quaternion.Lerp(transform.rotation, newLookRotation, Time.deltaTime * rotateSpeed);
-                playerModel.transform.localRotation = Quaternion.Euler(0, 0, 0);
+                playerModel.transform.localRotation = Quaternion.identity;
             }
             else if (isClimbing)
             {
-                playerModel.transform.localRotation = Quaternion.Euler(0, 0, 0);
+                playerModel.transform.localRotation = Quaternion.identity;
             }
         }
 
@@ -725,7 +725,7 @@ public class PlayerControl : MonoBehaviour {
 
         if (inCutscene)
         {
-            speed = f * forwardSpeed + right * sideSpeed;
+            speed = forward * forwardSpeed + right * sideSpeed;
             speed = (walkSpeed / 2) * Vector3.Normalize(speed);
         }
 
