@@ -256,14 +256,20 @@ public static class World
         rotate.placeOffset = 0.5f;
 
         // The attunement slab for point 3, under its slab.
-        var slabZone = Make("AttunementZone", slabs[3].transform, new Vector3(0, 0.5f, -3));
-        Box(slabZone, new Vector3(4, 4, 4), true);
-        slabZone.With<DialogActivate>();
-        var attune = slabZone.With<DialogBackup>();
+        AttunementZone("AttunementZone", slabs[3].transform, new Vector3(0, 0.5f, -3), "An old slab of the Order. [Dive to attune]");
+    }
+
+    /// A slab's zone that unlocks teleport point 3 when the player dives in it.
+    public static void AttunementZone(string name, Transform parent, Vector3 position, string phrase)
+    {
+        var zone = Make(name, parent, position);
+        Box(zone, new Vector3(4, 4, 4), true);
+        zone.With<DialogActivate>();
+        var attune = zone.With<DialogBackup>();
         attune.interactOnly = true;
         attune.attunementSlab = true;
         attune.teleportIndex = 3;
-        attune.uniquePhrases = new[] { "An old slab of the Order. [Dive to attune]" };
+        attune.uniquePhrases = new[] { phrase };
         attune.repeatedPhrases = new string[0];
         attune.movementCommands = new Vector3[0];
     }

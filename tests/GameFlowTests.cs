@@ -1,11 +1,8 @@
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 public class GameFlowTests : SceneTest
 {
-    static float Fade => Game.fadeObject.GetComponent<Image>().color.a;
-
     [Fact]
     public void J1_StartMenuFollowsTheSaveAndStartFadesIntoPlay()
     {
@@ -20,10 +17,7 @@ public class GameFlowTests : SceneTest
         Assert.False(Game.continueMenu.activeSelf);
         Assert.True(Game.menuCameras[0].activeSelf);
 
-        Save.gameContinue = true;
-        Save.playerPosition = World.TeleportPoint(12);
-        Save.Save(false);
-        Launch();
+        LaunchFromSave(World.TeleportPoint(12));
         Assert.True(Game.startupMenu.activeSelf);
         Assert.True(Game.continueMenu.activeSelf);
         Assert.False(Game.newMenu.activeSelf);
@@ -47,12 +41,7 @@ public class GameFlowTests : SceneTest
     [Fact]
     public void J1_AfterTheEndingTheLastCameraReplacesTheNearOne()
     {
-        Launch();
-        Save.gameContinue = true;
-        Save.cutsceneCompleted[3] = true;
-        Save.playerPosition = World.TeleportPoint(12);
-        Save.Save(false);
-        Launch();
+        LaunchFromSave(World.TeleportPoint(12), s => s.cutsceneCompleted[3] = true);
         Assert.True(Game.menuCameras[3].activeSelf);
         Assert.False(Game.menuCameras[1].activeSelf);
     }
@@ -60,12 +49,7 @@ public class GameFlowTests : SceneTest
     [Fact]
     public void J1_AllSlabsBeforeTheEndingShowTheLastCamera()
     {
-        Launch();
-        Save.gameContinue = true;
-        Save.slabUnlocks = new[] { true, true, true, true, true, true, true };
-        Save.playerPosition = World.TeleportPoint(0);
-        Save.Save(false);
-        Launch();
+        LaunchFromSave(World.TeleportPoint(0), s => s.slabUnlocks = new[] { true, true, true, true, true, true, true });
         Assert.True(Game.menuCameras[3].activeSelf);
         Assert.False(Game.menuCameras[0].activeSelf);
         Assert.True(Game.endTemple.transform.GetChild(0).gameObject.activeSelf);

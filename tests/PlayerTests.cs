@@ -213,7 +213,6 @@ public class PlayerTests : SceneTest
         Player.CrossfadeAmbient(4, 1);
         Assert.Same(fresh, World.ambient.GetComponents<AudioSource>().Last());
 
-
         GlideFrom(new Vector3(0, 80, 0));
         Type("Dive 1");
         AudioSource wind = World.ambient.GetComponents<AudioSource>().Single(s => s.clip.name == "DiveWind");

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -34,14 +35,15 @@ public abstract class SceneTest : IDisposable
     protected static GameControl Game => World.gameControl;
     protected static PlayerControl Player => World.playerControl;
     protected static SaveControl Save => SaveControl.control;
+    protected static float Fade => Game.fadeObject.GetComponent<Image>().color.a;
 
     /// Types a line into the running game, as at the start's prompt.
     protected static string Type(string line) => Program.Enter(line);
 
     protected static void Launch() => Program.Start();
 
-    /// Writes a continued save through SaveControl, relaunches and plays from there.
-    protected static void Continue(Vector3 at, Action<SaveControl> edit = null)
+    /// Writes a continued save through SaveControl and relaunches into the start menu.
+    protected static void LaunchFromSave(Vector3 at, Action<SaveControl> edit = null)
     {
         Launch();
         Save.gameContinue = true;
@@ -49,6 +51,12 @@ public abstract class SceneTest : IDisposable
         edit?.Invoke(Save);
         Save.Save(false);
         Launch();
+    }
+
+    /// Launches from a continued save and plays from there.
+    protected static void Continue(Vector3 at, Action<SaveControl> edit = null)
+    {
+        LaunchFromSave(at, edit);
         Type("click Start");
         Type("5");
         Assert.True(Player.inputAble);

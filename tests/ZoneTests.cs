@@ -135,18 +135,7 @@ public class ZoneTests : SceneTest
     public void J16_ASlabZoneAtTheSceneRootWaitsForThePlayer()
     {
         Continue(new Vector3(30, 1, 142));
-        var zone = new GameObject("LoneSlabZone");
-        zone.transform.position = new Vector3(30, 1, 147);
-        var box = zone.AddComponent<BoxCollider>();
-        box.size = new Vector3(4, 4, 4);
-        box.isTrigger = true;
-        zone.AddComponent<DialogActivate>();
-        var slab = zone.AddComponent<DialogBackup>();
-        slab.interactOnly = slab.attunementSlab = true;
-        slab.teleportIndex = 3;
-        slab.uniquePhrases = new[] { "A lone slab." };
-        slab.repeatedPhrases = new string[0];
-        slab.movementCommands = new Vector3[0];
+        World.AttunementZone("LoneSlabZone", null, new Vector3(30, 1, 147), "A lone slab.");
         Type("Dive");
         Assert.False(Game.teleportUnlocks[3]);
 
@@ -188,10 +177,10 @@ public class ZoneTests : SceneTest
         Continue(saved);
         Type("Horizontal=1 3");
         Assert.False(Player.isGrounded);
-        Walk("", () => Game.fadeObject.GetComponent<Image>().color.a > 0);
+        Walk("", () => Fade > 0);
         Assert.True(Player.transform.position.y < -40);
         Walk("", () => !Player.inputAble);
-        Assert.Equal(1, Game.fadeObject.GetComponent<Image>().color.a);
+        Assert.Equal(1, Fade);
         Walk("", () => Player.inputAble);
         Assert.Equal(saved, Player.transform.position);
     }
